@@ -54,7 +54,7 @@ namespace GalbeFen.Software
                 //file content-disposition example: attachment; filename=test.pdf
                 // filename=test.pdf
                 // 9 characters for index of first character in filename name.
-                contentDisposition = contentDisposition.Substring(fileNameIndex + "filename=".Length);
+                contentDisposition = fileNameIndex < 0 ? null : contentDisposition.Substring(fileNameIndex + "filename=".Length);
             }
             return contentDisposition;
         }
@@ -65,10 +65,10 @@ namespace GalbeFen.Software
             try
             {
                 var req = System.Net.WebRequest.Create(uri) as System.Net.WebRequest;
-                var response = req.GetResponse();
+                using var response = req.GetResponse();
                 var stream = response.GetResponseStream();
                 var encode = System.Text.Encoding.GetEncoding("utf-8");
-                var sr = new System.IO.StreamReader(stream, encode);
+                using var sr = new System.IO.StreamReader(stream, encode);
                 result = sr.ReadToEnd();
             }
             catch (Exception ex)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using GalbeFen.Software.VendorServer;
 using Xunit;
 
@@ -20,7 +21,7 @@ namespace GalbeFen.Software.Tests
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Server.Start(port);
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port, true);
         }
 
         [Fact]
@@ -60,6 +61,19 @@ namespace GalbeFen.Software.Tests
 
                 Assert.Equal("widget-1.1.0.txt", fileName);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Server.DataFolder, fileName)), bytes.ToArray());
+            }
+        }
+
+        [Fact]
+        public void DownloadWithoutFileNameGivesNoName()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.AcceptSocketAsync().ContinueWith(accept => accept.Result.Send(Encoding.ASCII.GetBytes(
+                "HTTP/1.1 200 OK\r\nContent-Disposition: inline\r\nContent-Length: 0\r\n\r\n")));
+            using (SoftwareUtil.DownloadFileAsStream(new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), out var fileName))
+            {
+                Assert.Null(fileName);
             }
         }
 
