@@ -34,7 +34,7 @@ namespace GalbeFen.Software
             {
                 var request = (HttpWebRequest)WebRequest.Create(uri);
                 request.AllowWriteStreamBuffering = false;
-                var response = (HttpWebResponse)request.GetResponse();
+                var response = request.GetResponse();
                 fileName = GetFileNameFromResponse(response);
                 var result = response.GetResponseStream();
                 return result;
@@ -64,7 +64,7 @@ namespace GalbeFen.Software
             string result = null;
             try
             {
-                var req = System.Net.WebRequest.Create(uri) as System.Net.WebRequest;
+                var req = WebRequest.Create(uri);
                 using var response = req.GetResponse();
                 var stream = response.GetResponseStream();
                 var encode = System.Text.Encoding.GetEncoding("utf-8");
