@@ -24,8 +24,7 @@ namespace GalbeFen.Software
 
         public static Stream DownloadFileAsStream(Uri uri, out string fileName)
         {
-            var result = GetDownloadResponse(uri, out fileName);
-            return result;
+            return GetDownloadResponse(uri, out fileName);
         }
 
         private static Stream GetDownloadResponse(Uri uri, out string fileName)
@@ -36,8 +35,7 @@ namespace GalbeFen.Software
                 request.AllowWriteStreamBuffering = false;
                 var response = request.GetResponse();
                 fileName = GetFileNameFromResponse(response);
-                var result = response.GetResponseStream();
-                return result;
+                return response.GetResponseStream();
             }
             catch (Exception ex)
             {
@@ -95,8 +93,7 @@ namespace GalbeFen.Software
             System.IO.TextWriter writer = new System.IO.StringWriter();
             serializer.Serialize(writer, obj);
             writer.Close();
-            string result = writer.ToString();
-            return result;
+            return writer.ToString();
         }
 
         public static void TestSerialiseToString()
